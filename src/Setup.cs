@@ -25,7 +25,7 @@ internal static class SetupProgram
                 foreach (var p in Process.GetProcessesByName("MeldeTo"))
                 {
                     if (p.Id == Process.GetCurrentProcess().Id) continue;
-                    try { p.Kill(); } catch { }
+                    try { p.Kill(); for (int i = 0; i < 50 && !p.HasExited; i++) System.Threading.Thread.Sleep(100); } catch { }
                 }
                 System.Threading.Thread.Sleep(400);
             }

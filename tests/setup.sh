@@ -24,13 +24,14 @@ mono "$setup" &&
 result install $?
 
 fresh
-cp /bin/sleep "$HOME/MeldeTo"
-"$HOME/MeldeTo" 60 & old=$!
-mono "$setup"
-state=$(cut -d' ' -f3 "/proc/$old/stat" 2>/dev/null)
-kill $old 2>/dev/null; wait $old 2>/dev/null
-[ -z "$state" ] || [ "$state" = Z ]
-result "reinstall over a running MeldeTo" $?
+mkdir -p "$install" && cp /bin/sleep "$install/MeldeTo.exe"
+# a running MeldeTo that, once killed, ends only when its stopped tracer goes on a second later
+strace -o /dev/null "$install/MeldeTo.exe" 60 & tracer=$!
+sleep 0.5; kill -STOP $tracer; (sleep 1; kill -CONT $tracer) &
+timeout 10 mono "$setup"
+cmp -s "$install/MeldeTo.exe" stubs/bin/Debug/net48/MeldeTo.exe
+result "reinstall over a running MeldeTo that is slow to end" $?
+wait $tracer 2>/dev/null
 
 fresh
 mkdir -p "$HOME/.local/share" && touch "$HOME/.local/share/Programs"
