@@ -19,7 +19,7 @@ internal static class SetupProgram
                 "Programs", "MeldeTo");
             Directory.CreateDirectory(installRoot);
             string exePath = Path.Combine(installRoot, "MeldeTo.exe");
-            // в‘  СЃРЅР°С‡Р°Р»Р° РѕСЃС‚Р°РЅРѕРІРёС‚СЊ С‚РµРєСѓС‰РёР№ СЌРєР·РµРјРїР»СЏСЂ(РѕРЅ СЃ/Р·Р°РіР»СѓС€РµРЅ Рё РґРµСЂР¶РёС‚ С„Р°Р№Р» Р·Р°РЅСЏС‚С‹Рј)
+            // сначала остановить текущий экземпляр(он с/заглушен и держит файл занятым)
             try
             {
                 foreach (var p in Process.GetProcessesByName("MeldeTo"))
